@@ -43,7 +43,7 @@ namespace HullWhiteModel
         {
             // Must be built with the same strength as in btnAddActivationKey_Click, or the
             // displayed code and the one used to derive keys could differ.
-            Verification v = new Verification(VerificationStrength.Low);
+            Verification v = new Verification(VerificationStrength.Basic);
             string regKey = v.GetRegistrationCode(ProgramValues.ProgramName);
             tbRegistrationKey.Text = regKey;
         }
@@ -64,7 +64,7 @@ namespace HullWhiteModel
             }
             bool activationSucceded = false;
             int activatedExeVersion = 0;
-            Verification v = new Verification(VerificationStrength.Low);
+            Verification v = new Verification(VerificationStrength.Basic);
             string regCode = v.GetRegistrationCode(ProgramValues.ProgramName);
             // Tries every major version from 1 up to the current one. The first version whose
             // derived key matches wins. A key for an older version therefore still activates and

@@ -15,7 +15,7 @@ namespace HullWhiteModel
     {
         private const double splashInterval = 1.0;
         private readonly DateTime dev_version_deadline = new DateTime(2013, 7, 1);
-        private Functions.Verification verification = new Functions.Verification(Functions.VerificationStrength.IJKL);
+        private Functions.Verification verification = new Functions.Verification(Functions.VerificationStrength.Basic);
         
         #region Privates
         #region Logical
