@@ -48,7 +48,7 @@ namespace HullWhiteModel
 
         private bool a = false;
 
-        private bool generator = true;
+        private bool generator = false;
 
         private string filename;
 
@@ -1308,6 +1308,15 @@ namespace HullWhiteModel
                         break;
                     default:
                         break;
+                }
+
+                // A configuration still being entered is added first, so that it becomes the
+                // current item that the run reads.
+                if (newConfiguration)
+                {
+                    configChanges = true;
+                    AddConfiguration();
+                    newConfiguration = false;
                 }
 
                 ConfigurationItem configItem = configurationManager.CurrentItem;
