@@ -78,14 +78,14 @@ namespace HullWhiteModel
             // not rescaled by freq.
             aFreq = a; // T = 1, R(t) je vzdy za rok, nie za mesiac.
             // Only these two configuration types pick a curve; any other leaves curve null and the
-            // next line throws.
-            if (configuration is NelsonSiegelConfiguration)
-            {
-                curve = new NelsonSiegel();
-            }
-            else if (configuration is SvenssonConfiguration)
+            // next line throws. Svensson is tested first, as it derives from Nelson-Siegel.
+            if (configuration is SvenssonConfiguration)
             {
                 curve = new Svensson();
+            }
+            else if (configuration is NelsonSiegelConfiguration)
+            {
+                curve = new NelsonSiegel();
 
             }
             curve.SetConfiguration(configuration);

@@ -166,7 +166,7 @@ namespace HullWhiteModel.CSV
             double ret = 0.0;
             if (hasQuationMarks)
                 p = p.Replace("\"", "");
-            p = p.Replace(";", "");
+            p = p.TrimEnd(',', ';');
             // TryParse uses the current culture. Text it rejects falls back to a manual split into
             // whole, fractional and exponent parts.
             if (double.TryParse(p, out ret))
