@@ -42,6 +42,9 @@ namespace HullWhiteModel.Tests
             try
             {
                 Assert.Equal(new[] { 0.5, 0.25 }, Read(Write("comma.csv", "0,5;0,25"), 2));
+                Assert.Equal(new[] { -0.5, -1.25 }, Read(Write("negative.csv", "-0.5,-1.25,"), 2));
+                CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+                Assert.Equal(new[] { 0.5, 0.25 }, Read(Write("comma.csv", "0,5;0,25"), 2));
             }
             finally
             {
@@ -67,6 +70,7 @@ namespace HullWhiteModel.Tests
             double[] whole = Read(path, texts.Length);
             Assert.Equal(texts.Select(t => double.Parse(t, CultureInfo.InvariantCulture)), whole);
             Assert.Equal(whole, Read(path, texts.Length, false));
+            Assert.Equal(whole, Read(Write("lines.csv", string.Join("\n", texts)), texts.Length, false));
         }
     }
 }

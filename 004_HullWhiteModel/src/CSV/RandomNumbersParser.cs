@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.IO;
+using System.Globalization;
 using System.Text.RegularExpressions;
 
 namespace HullWhiteModel.CSV
@@ -100,14 +101,14 @@ namespace HullWhiteModel.CSV
             if (isCommaSeparated) separator = ',';
             
             string input = sb.ToString();
-            int lastPosition = input.LastIndexOf(separator);
-            // Text after the last separator may be a number cut off by the buffer edge, so it is
-            // held back and prefixed to the next block.
+            int lastPosition = input.LastIndexOfAny(new[] { separator, '\n' });
+            // Text after the last separator or line end may be a number cut off by the buffer
+            // edge, so it is held back and prefixed to the next block.
             if (isNotLast)
                 leftover = input.Substring(lastPosition + 1);
             else leftover = "";
             // Drops the held-back tail so it is not parsed twice.
-            if (isNotLast && lastPosition != -1) input = input.Remove(lastPosition);
+            if (isNotLast) input = input.Remove(lastPosition + 1);
 
             string pattern = GetCorrectPattern();
             MatchCollection matches = Regex.Matches(input, pattern);
@@ -167,14 +168,14 @@ namespace HullWhiteModel.CSV
             if (hasQuationMarks)
                 p = p.Replace("\"", "");
             p = p.TrimEnd(',', ';');
-            // TryParse uses the current culture. Text it rejects falls back to a manual split into
-            // whole, fractional and exponent parts.
-            if (double.TryParse(p, out ret))
+            // TryParse takes the file's decimal mark, whatever the current culture. Text it rejects
+            // falls back to a manual split into whole, fractional and exponent parts.
+            if (double.TryParse(p, NumberStyles.Float, new NumberFormatInfo { NumberDecimalSeparator = hasDecimalPoint ? "." : "," }, out ret))
                 return ret;
             else if (hasDecimalPoint && p.Contains('.') || !hasDecimalPoint && p.Contains(','))
             {
                 string[] separated = p.Split(new char[] { ',', '.', 'e', 'E' });
-                if (separated.Length <= 2 && separated.Length >= 3)
+                if (separated.Length < 2 || separated.Length > 3)
                     throw new InvalidCastException("Invalid double format");
 
                 ret = CalcAlg(separated[0]);
@@ -182,7 +183,7 @@ namespace HullWhiteModel.CSV
                 // Shifts the fraction by its digit count. For example, "25" becomes 0.25.
                 for (int i = 0; i < separated[1].Length; i++)
                     buf /= 10;
-                ret += buf;
+                ret += p.StartsWith("-") ? -buf : buf;
 
                 if (separated.Length == 3)
                 {
@@ -197,18 +198,20 @@ namespace HullWhiteModel.CSV
         }
 
         /// <summary>
-        /// Folds digit characters into a long after stripping commas and semicolons.
+        /// Folds digit characters into a long after stripping commas and semicolons; a leading sign
+        /// gives the sign of the result.
         /// </summary>
         private long CalcAlg(string input)
         {
             if (input.Contains(',')) input = input.Replace(",", "");
             if (input.Contains(';')) input = input.Replace(";", "");
+            long sign = input.StartsWith("-") ? -1 : 1;
             long ret = 0;
-            foreach (var c in input)
+            foreach (var c in input.TrimStart('-', '+'))
             {
                 ret = (ret * 10) + Convert.ToInt32((c - '0'));
             }
-            return ret;
+            return sign * ret;
         }
 
         private void Analyze()
@@ -263,7 +266,9 @@ namespace HullWhiteModel.CSV
             }
             else
             {
-                // Refills from the stream when the queue is empty.
+                // Refills from the stream when the queue is empty. An empty last block rewinds the
+                // file, so one more load starts over at the top.
+                if (numbersQueue.Count == 0) LoadBlock();
                 if (numbersQueue.Count == 0) LoadBlock();
                 return numbersQueue.Dequeue();
             }
