@@ -26,8 +26,8 @@ namespace HullWhiteModel
         public double GetValue(double t)
         {
             if (configuration == null) { throw new NullReferenceException("You have to setup configuration first"); }
-            // At t=0 this is 0/0 and gives NaN, so callers must handle t=0 themselves, as PM0
-            // does.
+            // At t=0 the formula is 0/0, so its limit Beta0 + Beta1 is returned instead.
+            if (t == 0) { return configuration.Beta0 + configuration.Beta1; }
             return configuration.Beta0 + (configuration.Beta1 + configuration.Beta2) * ((1 - Math.Exp(-t / configuration.Gamma)) / (t / configuration.Gamma)) - configuration.Beta2 * Math.Exp(-t / configuration.Gamma);
         }
 

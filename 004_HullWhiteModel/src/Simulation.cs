@@ -227,6 +227,7 @@ namespace HullWhiteModel
         {
             this.graphData.Clear();
             this.cancel = false;
+            this.simulationsDone = 0;
             this.filepath = filepath;
 
 
@@ -272,6 +273,7 @@ namespace HullWhiteModel
                 }
                 catch (Exception e)
                 {
+                    YtTWriter.Close();
                     if (SimulationFailed != null) { SimulationFailed(e.Message); }
                     return;
                 }
@@ -313,11 +315,11 @@ namespace HullWhiteModel
         {
             Parallel.For(0, simCount, (i, loopstate) =>
             {
-                // Break stops new iterations from starting, but the current one still runs to the
-                // end.
+                // Stop keeps new iterations from starting, and the current one ends here.
                 if (cancel)
                 {
-                    loopstate.Break();
+                    loopstate.Stop();
+                    return;
                 }
 
                 double[] rt = RT();
@@ -567,10 +569,10 @@ namespace HullWhiteModel
             // One exact step of the discretized short rate: the rate decays by exp(-a*dt), a drift
             // term from f(0,t) and sigma is added, and the noise uses the exact variance
             // sigma^2/(2a)*(1-exp(-2a*dt)).
-            double c1 = 1 - Math.Exp(-a * (t + dt));
+            double c1 = 1 - Math.Exp(-a * t);
             double c2 = sigma * sigma / (2 * aFreq * aFreq);
             double rt_next = rt[j - 1] * Math.Exp(-aFreq * dt) + ft[j] + c2 * c1 * c1;
-            c1 = 1 - Math.Exp(-aFreq * t);
+            c1 = 1 - Math.Exp(-aFreq * (t - dt));
             rt_next = rt_next - ft[j - 1] * Math.Exp(-a * dt) - c2 * c1 * c1 * Math.Exp(-a * dt);
 
             rt_next += (Math.Sqrt(sigma * sigma / (2 * a) * (1 - Math.Exp(-2 * a * dt))) * epsilon);
@@ -666,8 +668,7 @@ namespace HullWhiteModel
         /// <returns>Hodnota P^(0,t) , vypocitana v 3. kroku algoritmu simulacie.</returns>
         private double PM0(double time)
         {
-            // The discount factor at time 0 is 1; this also avoids the 0/0 that the curve's
-            // GetValue would give at t=0.
+            // The discount factor at time 0 is 1.
             if (time == 0) { return 1; }
             double result = 0;
             result = curve.GetValue(time);

@@ -23,7 +23,8 @@ namespace HullWhiteModel
         public double GetValue(double t)
         {
             if (configuration == null) { throw new NullReferenceException("You have to setup configuration first"); }
-            // Same 0/0 at t=0 as Nelson-Siegel; Gamma and Gamma2 must not be 0.
+            // Same limit at t=0 as Nelson-Siegel; Gamma and Gamma2 must not be 0.
+            if (t == 0) { return configuration.Beta0 + configuration.Beta1; }
             return configuration.Beta0 + (configuration.Beta1 + configuration.Beta2) * ((1 - Math.Exp(-t / configuration.Gamma)) / (t / configuration.Gamma)) - configuration.Beta2 * Math.Exp(-t / configuration.Gamma) + configuration.Beta3 * ((1 - Math.Exp(-t / configuration.Gamma2)) / (t / configuration.Gamma2) - Math.Exp(-t / configuration.Gamma2));
         }
 

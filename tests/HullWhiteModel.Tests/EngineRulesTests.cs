@@ -15,6 +15,7 @@ namespace HullWhiteModel.Tests
 
             Assert.Equal(0.031616617919085, curve.GetValue(4), 12);
             Assert.Equal(0.034060058497098, curve.GetFT(4), 12);
+            Assert.Equal(0.02, curve.GetValue(0), 12);
             Assert.Throws<ArgumentException>(() => curve.SetConfiguration(new IConfiguration()));
         }
 

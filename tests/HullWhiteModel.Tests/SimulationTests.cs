@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -138,6 +139,20 @@ namespace HullWhiteModel.Tests
         {
             Assert.All(PairDifferences(true).SelectMany(d => d), d => Assert.Equal(0, d, 12));
             Assert.Contains(PairDifferences(false).SelectMany(d => d), d => Math.Abs(d) > 1e-6);
+
+            // With T-t = 0 the table holds the short rate. The mean of a pair is the path without
+            // noise, f(0,t) + sigma^2/(2a^2)*(1-exp(-at))^2.
+            var config = NelsonSiegelConfig();
+            Run(config, 2, s => { s.SetRandomNumbers(11); s.Antithetic = true; s.SetYtTRange(new List<int> { 0 }, 1); }, "rates");
+            double[][] rows = Rows(Lines("rates_YtT.csv"));
+            var curve = new NelsonSiegel();
+            curve.SetConfiguration(config);
+            for (int t = 0; t <= 5; t++)
+            {
+                double c = 1 - Math.Exp(-0.1 * t);
+                double mean = (rows.Where(r => r[0] == 1).ElementAt(t)[2] + rows.Where(r => r[0] == 2).ElementAt(t)[2]) / 2;
+                Assert.Equal(curve.GetFT(t) + 0.01 * 0.01 / (2 * 0.1 * 0.1) * c * c, mean, 12);
+            }
         }
 
         [Fact]
