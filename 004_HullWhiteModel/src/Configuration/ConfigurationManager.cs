@@ -15,6 +15,11 @@ namespace HullWhiteModel.Configuration
         /// </summary>
         private const string filename = "configuration.xml";
         /// <summary>
+        /// Both derived kinds must be listed so they serialize through the base-typed list. The
+        /// serializer is made once, as this constructor builds a new assembly on every call.
+        /// </summary>
+        private static readonly XmlSerializer serializer = new XmlSerializer(typeof(ConfigurationItemList), new[] { typeof(NelsonSiegelConfiguration), typeof(SvenssonConfiguration) });
+        /// <summary>
         /// ReloadConfiguration replaces this instance, so references taken earlier keep the old
         /// state.
         /// </summary>
@@ -76,8 +81,7 @@ namespace HullWhiteModel.Configuration
         }
 
         /// <summary>
-        /// Rebuilds the view and resets the index to 0. Without AsOrdered, PLINQ need not keep the
-        /// file order.
+        /// Rebuilds the view and resets the index to 0. AsOrdered keeps the file order.
         /// </summary>
         private void UpdateConfigurationType()
         {
@@ -88,7 +92,7 @@ namespace HullWhiteModel.Configuration
             }
             else
             {
-                var filtered = from config in configurations.Items.AsParallel()
+                var filtered = from config in configurations.Items.AsParallel().AsOrdered()
                                 where config.Type == configurationType
                                 select config;
 
@@ -111,14 +115,11 @@ namespace HullWhiteModel.Configuration
                 }
                 using (var fs = new FileStream(filename, FileMode.Open))
                 {
-                    // Both derived kinds must be listed so they serialize through the base-typed
-                    // list; a new kind needs adding here and in Save.
-                    var xs = new XmlSerializer(typeof(ConfigurationItemList), new[] { typeof(NelsonSiegelConfiguration), typeof(SvenssonConfiguration) });
                     // A document carrying a DTD makes reading throw instead of being processed.
                     var settings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null };
                     using (var reader = XmlReader.Create(fs, settings))
                     {
-                        ConfigurationItemList list = (ConfigurationItemList)xs.Deserialize(reader);
+                        ConfigurationItemList list = (ConfigurationItemList)serializer.Deserialize(reader);
                         configurations.Items.AddRange(list.Items);
                     }
                 }
@@ -143,8 +144,7 @@ namespace HullWhiteModel.Configuration
 
             using (var fs = new FileStream(filename, FileMode.Create))
             {
-                var xs = new XmlSerializer(typeof(ConfigurationItemList), new[] { typeof(NelsonSiegelConfiguration), typeof(SvenssonConfiguration) });
-                xs.Serialize(fs, configurations);
+                serializer.Serialize(fs, configurations);
             }
             {
                 // A fresh FileInfo, since the file may not have existed before writing.
@@ -239,12 +239,14 @@ namespace HullWhiteModel.Configuration
         }
 
         /// <summary>
-        /// The view is appended rather than rebuilt, so the position stays put.
+        /// The view is appended rather than rebuilt, so the position stays put. An item of another
+        /// type than the active filter's is kept but not shown.
         /// </summary>
         public void Add(ConfigurationItem item)
         {
             configurations.Items.Add(item);
-            currentConfigurations.Add(item);
+            if (allConfigurationTypes || item.Type == configurationType)
+                currentConfigurations.Add(item);
         }
 
         public bool RemoveCurrentItem()
