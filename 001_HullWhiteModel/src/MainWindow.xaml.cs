@@ -91,7 +91,8 @@ namespace HullWhiteModel
             catch (Exception ex)
             {
                 MessageBox.Show(ex.ToString());
-                MessageBox.Show(ex.InnerException.ToString());
+                if (ex.InnerException != null)
+                    MessageBox.Show(ex.InnerException.ToString());
             }
 
             // The demo limits are set first. UnlockFeatures may then raise them, and only after
@@ -334,7 +335,8 @@ namespace HullWhiteModel
             nsc.ValidityChanged += new Action<bool>(nsc_ValidityChanged);
 
             // The default is selected before the handler is attached, so this initial choice does
-            // not trigger an extra reset.
+            // not trigger an extra reset. A reload detaches the handler attached by the last load.
+            cbConfigType.SelectionChanged -= new SelectionChangedEventHandler(cbConfigType_SelectionChanged);
             cbiNelsonSiegel.IsSelected = true;
             cbConfigType.SelectionChanged += new SelectionChangedEventHandler(cbConfigType_SelectionChanged);
 
@@ -461,6 +463,8 @@ namespace HullWhiteModel
         /// <param name="config">Konfigurane obsahující typ a konfiguraèní data.</param>
         private void ShowConfigValues(ConfigurationItem config)
         {
+            // While the values are shown, the change handlers do not write them back.
+            changingConfig = true;
             newConfiguration = false;
             tbConfigurationName.Text = config.Name;
             tbConfigurationName.IsReadOnly = true;
@@ -476,8 +480,7 @@ namespace HullWhiteModel
                     break;
             }
 
-            // This clears the flag set by the navigation handlers, after the loaded values have
-            // gone into the text boxes.
+            // This clears the flag, after the loaded values have gone into the text boxes.
             changingConfig = false;
         }
 
@@ -987,8 +990,8 @@ namespace HullWhiteModel
                 {
                     if (configurationManager.ItemsCount == 0)
                     {
-                        tbConfigType.Visibility = Visibility.Visible;
-                        cbConfigType.Visibility = Visibility.Hidden;
+                        tbConfigType.Visibility = Visibility.Hidden;
+                        cbConfigType.Visibility = Visibility.Visible;
 
                         EmptyConfiguration(ConfigurationType.NelsonSiegel);
                     }
