@@ -336,7 +336,7 @@ namespace HullWhiteModel
             // Flushes whatever is left in the buffer below the size threshold before closing.
             YtTWriter.ClearBuffer();
 
-            YtTWriter.Close();;
+            YtTWriter.Close();
 
         }
 
@@ -587,10 +587,8 @@ namespace HullWhiteModel
         /// <returns></returns>
         public double BtT(double t, double T)
         {
-            double result = 0;
             // a must not be 0, or this divides by zero.
-            result = (1 - Math.Exp(-a * (T - t))) / a;
-            return result;
+            return (1 - Math.Exp(-a * (T - t))) / a;
         }
 
 
@@ -603,13 +601,10 @@ namespace HullWhiteModel
         /// <returns></returns>
         public double AtT(double t, double T, double BtTResult)
         {
-            double result = 0;
-            result = Math.Log(PM0(T) / PM0(t))
+            return Math.Log(PM0(T) / PM0(t))
                 + (BtTResult * fM0(t))
                 - (((sigma * sigma) / (4 * a))
                 * (1 - Math.Exp(-2 * a * t)) * BtTResult * BtTResult);
-
-            return result;
         }
 
         /// <summary>
@@ -623,10 +618,8 @@ namespace HullWhiteModel
         /// <returns></returns>
         public double PtT(double t, double T, double AtTResult, double BtTResult, double[] rt)
         {
-            double result = 0;
             // The grid index comes from rounding t*freq, so t must lie on the simulation grid.
-            result = Math.Exp(AtTResult - BtTResult * rt[Convert.ToInt32(t * freq)]);
-            return result;
+            return Math.Exp(AtTResult - BtTResult * rt[Convert.ToInt32(t * freq)]);
         }
 
         /// <summary>
@@ -643,11 +636,9 @@ namespace HullWhiteModel
             // At zero time to maturity the short rate itself is returned, which avoids dividing by
             // T-t = 0.
             if (t == T) { return rt[Convert.ToInt32(t * freq)]; }
-            double result = 0;
             // The continuous yield (B*r - A)/(T-t) is turned into an annual compounded rate by
             // exp(y) - 1.
-            result = Math.Exp((BtTResult / (T - t) * rt[Convert.ToInt32(t * freq)] - AtTResult / (T - t))) - 1;
-            return result;
+            return Math.Exp((BtTResult / (T - t) * rt[Convert.ToInt32(t * freq)] - AtTResult / (T - t))) - 1;
         }
 
 
@@ -670,11 +661,8 @@ namespace HullWhiteModel
         {
             // The discount factor at time 0 is 1.
             if (time == 0) { return 1; }
-            double result = 0;
-            result = curve.GetValue(time);
             // Turns the zero rate from the curve into a discount factor exp(-R*t).
-            result = Math.Exp(-result * time);
-            return result;
+            return Math.Exp(-curve.GetValue(time) * time);
         }
     }
 }

@@ -13,10 +13,7 @@ namespace HullWhiteModel
     class YtTWriter
     {
 
-        /// <summary>
-        /// This threshold is compared with table cells, not with bytes.
-        /// </summary>
-        private const double bufferSizeInBytes = 1.25 * 1000 * 1000;
+        private const double bufferSizeInCells = 1.25 * 1000 * 1000;
 
         private int arraySize;
 
@@ -96,7 +93,7 @@ namespace HullWhiteModel
                 buffer.Add(output);
                 // Written once the buffered cells pass the threshold, e.g. 121 points and 3
                 // maturities give 363 cells per path, so about 3444 paths.
-                if (buffer.Count * arraySize > bufferSizeInBytes)
+                if (buffer.Count * arraySize > bufferSizeInCells)
                 {
                     WriteToFile();
                 }

@@ -18,7 +18,7 @@ namespace HullWhiteModel.CSV
         FileInfo finfo;
 
         bool isCommaSeparated; /// ; or ,
-        bool hasQuationMarks; /// " \d+(,|.)\d+ "
+        bool hasQuotationMarks; /// " \d+(,|.)\d+ "
         bool hasDecimalPoint; /// .
         bool loadEntireFile;
 
@@ -154,10 +154,10 @@ namespace HullWhiteModel.CSV
         private string GetCorrectPattern()
         {
             string ret = "";
-            if (hasQuationMarks && hasDecimalPoint) ret = rpQuotationMarksDot;
-            else if (hasQuationMarks && !hasDecimalPoint) ret = rpQuotationMarksComma;
-            else if (!hasQuationMarks && hasDecimalPoint) ret = rpNonQuotationMarksDot;
-            else if (!hasQuationMarks && !hasDecimalPoint) ret = rpNonQuotationMarksComma;
+            if (hasQuotationMarks && hasDecimalPoint) ret = rpQuotationMarksDot;
+            else if (hasQuotationMarks && !hasDecimalPoint) ret = rpQuotationMarksComma;
+            else if (!hasQuotationMarks && hasDecimalPoint) ret = rpNonQuotationMarksDot;
+            else if (!hasQuotationMarks && !hasDecimalPoint) ret = rpNonQuotationMarksComma;
             /// if is comma separated, , ends with comma for test in regex. else ;
             return ret + (isCommaSeparated ? ",?" : ";?");
         }
@@ -165,7 +165,7 @@ namespace HullWhiteModel.CSV
         private double ParseDouble(string p)
         {
             double ret = 0.0;
-            if (hasQuationMarks)
+            if (hasQuotationMarks)
                 p = p.Replace("\"", "");
             p = p.TrimEnd(',', ';');
             // TryParse takes the file's decimal mark, whatever the current culture. Text it rejects
@@ -192,7 +192,7 @@ namespace HullWhiteModel.CSV
                     ret *= degree;
                 }
             }
-            else ret = (double)CalcAlg(p);
+            else ret = CalcAlg(p);
 
             return ret;
         }
@@ -241,8 +241,8 @@ namespace HullWhiteModel.CSV
             if (file.Contains(';')) isCommaSeparated = false;
             else isCommaSeparated = true;
 
-            if (file.StartsWith("\"")) hasQuationMarks = true;
-            else hasQuationMarks = false;
+            if (file.StartsWith("\"")) hasQuotationMarks = true;
+            else hasQuotationMarks = false;
 
             // A dot anywhere in the sample selects the dot decimal pattern.
             if (file.Contains('.')) hasDecimalPoint = true;
