@@ -48,22 +48,18 @@ namespace Quavifen.Controls
         private void tbValue_TextChanged(object sender, TextChangedEventArgs e)
         {
             Int32 tempValue;
-            bool isVoid = tbValue.Text.Length <= 0;
-            if (!isVoid)
+            if (tbValue.Text.Length > 0)
             {
                 try
                 {
                     tempValue = Convert.ToInt32(tbValue.Text);
-                    isVoid = (tempValue > this.maximum ||
-                                     tempValue < this.minimum);
-                    if (!isVoid)
+                    if (tempValue <= this.maximum && tempValue >= this.minimum)
                     {
                         this.value = tempValue;
                     }
                     else
                     {
-                        isVoid = tempValue > this.maximum;
-                        if (isVoid)
+                        if (tempValue > this.maximum)
                         {
                             this.value = this.maximum;
                             this.textBoxValue = this.maximum;
@@ -76,8 +72,7 @@ namespace Quavifen.Controls
                     }
                     // Listeners are told after every parse that succeeds, including clamped ones,
                     // even when the number is unchanged.
-                    isVoid = ValueChanged == null;
-                    if ( !isVoid ) ValueChanged(this, System.EventArgs.Empty);
+                    if (ValueChanged != null) ValueChanged(this, EventArgs.Empty);
                 }
                 catch
                 {
@@ -91,8 +86,7 @@ namespace Quavifen.Controls
                 // Empty text resets to the minimum, so the box is never left blank.
                 this.value = this.minimum;
                 this.textBoxValue = this.minimum;
-                isVoid = ValueChanged == null;
-                if (!isVoid) ValueChanged(this, System.EventArgs.Empty);
+                if (ValueChanged != null) ValueChanged(this, EventArgs.Empty);
             }
         }
 
@@ -100,13 +94,11 @@ namespace Quavifen.Controls
         {
             // The scroll bar runs from 0 at the top to 2 at the bottom, so 0 means the up arrow
             // was clicked and 2 the down arrow.
-            bool isTrue = sbUpDown.Value == 0;
-            if (isTrue)
+            if (sbUpDown.Value == 0)
             {
                 // The step is clamped rather than refused: with minimum 0, maximum 100, increment
                 // 5 and value 98, one up click gives 100.
-                isTrue = this.value + this.increment > this.maximum;
-                if (!isTrue)
+                if (this.value + this.increment <= this.maximum)
                 {
                     this.value += this.increment;
                     this.textBoxValue = this.value;
@@ -119,11 +111,9 @@ namespace Quavifen.Controls
             }
             else
             {
-                isTrue = sbUpDown.Value == 2;
-                if (isTrue)
+                if (sbUpDown.Value == 2)
                 {
-                    isTrue = this.value - this.increment < this.minimum;
-                    if (!isTrue)
+                    if (this.value - this.increment >= this.minimum)
                     {
                         this.value -= this.increment;
                         this.textBoxValue = this.value;
@@ -200,9 +190,7 @@ namespace Quavifen.Controls
             {
                 // Unlike typed or arrow input, which is clamped into range, an out-of-range value
                 // set in code is refused with an exception.
-                bool isInvalid = value < this.minimum ||
-                                 value > this.maximum;
-                if (!isInvalid)
+                if (value >= this.minimum && value <= this.maximum)
                 {
                     this.value = value;
                     this.textBoxValue = value;
