@@ -151,9 +151,9 @@ namespace HullWhiteModel
             // startup the thread sleeps for 700 ms.
             TimeSpan ts = DateTime.Now - dtstart;
 
-            if (ts.TotalMilliseconds < 1000)
+            if (ts.TotalSeconds < splashInterval)
             {
-                Thread.Sleep(Convert.ToInt32(1000.0-ts.TotalMilliseconds));
+                Thread.Sleep(Convert.ToInt32(1000.0 * (splashInterval - ts.TotalSeconds)));
             }
         }
         
@@ -530,18 +530,18 @@ namespace HullWhiteModel
         /// <param name="config">Konfigurace. Metoda zpracuje pouze prvky specifické pro HullWhite model.</param>
         private void ShowHullWhiteConfigValues(NelsonSiegelConfiguration config)
         {
-            tbA.Text = ((IConfiguration)config).A.ToString();
-            tbSigma.Text = ((IConfiguration)config).Sigma.ToString();
+            tbA.Text = config.A.ToString();
+            tbSigma.Text = config.Sigma.ToString();
 
             // A stored horizon above the current limit (5 in the demo) is shown clamped. The
             // stored value itself is not changed here.
-            if (((IConfiguration)config).T > nudT.MaxValue)
-                nudT.Value = (int)nudT.MaxValue;
+            if (config.T > nudT.MaxValue)
+                nudT.Value = nudT.MaxValue;
             else
-                nudT.Value = (int)((IConfiguration)config).T;
+                nudT.Value = config.T;
             
             // Frequencies other than 1, 2, 4 and 12 leave the combo box as it was.
-            switch (((IConfiguration)config).Frequency)
+            switch (config.Frequency)
             {
                 case 1:
                     cbPerYear.SelectedIndex = 0;
@@ -1412,8 +1412,7 @@ namespace HullWhiteModel
                 simulation.CancelSimulation();
                 simStarted = false;
                 
-                Action simDone = new Action(EndSimulation);
-                Dispatcher.Invoke(simDone);
+                Dispatcher.Invoke(new Action(EndSimulation));
             }
         }
 
@@ -1471,16 +1470,16 @@ namespace HullWhiteModel
                     switch (cbPerYear.SelectedIndex)
                     {
                         case 0:
-                            freq = Convert.ToDouble(1);
+                            freq = 1;
                             break;
                         case 1:
-                            freq = Convert.ToDouble(2);
+                            freq = 2;
                             break;
                         case 2:
-                            freq = Convert.ToDouble(4);
+                            freq = 4;
                             break;
                         default:
-                            freq = Convert.ToDouble(12);
+                            freq = 12;
                             break;
                     }
 
@@ -1541,8 +1540,7 @@ namespace HullWhiteModel
             // This runs on the worker thread, so each UI step is marshalled. The controls are
             // re-enabled first, then the status is set, then the paths are drawn, and last the
             // result files are opened.
-            Action darken = new Action(EndSimulation);
-            Dispatcher.Invoke(darken);
+            Dispatcher.Invoke(new Action(EndSimulation));
 
             Dispatcher.Invoke(new UpdateStatus(UpdateStatusText), new object[] { Localization.SimulationDone });
             
@@ -1552,8 +1550,7 @@ namespace HullWhiteModel
                     ShowGraph();
                 });
             Dispatcher.Invoke(showGraph);
-            Action openFiles = new Action(OpenFiles);
-            Dispatcher.Invoke(openFiles);
+            Dispatcher.Invoke(new Action(OpenFiles));
         }
 
         /// <summary>
@@ -1803,7 +1800,7 @@ namespace HullWhiteModel
             ChartArea gr = new ChartArea("Default");
             gr.AlignmentOrientation = System.Windows.Forms.DataVisualization.Charting.AreaAlignmentOrientations.All;
 
-            gr.BackColor = System.Drawing.Color.Transparent; ;
+            gr.BackColor = System.Drawing.Color.Transparent;
             gr.BackGradientStyle = GradientStyle.TopBottom;
 
             gr.AxisX.IntervalAutoMode = IntervalAutoMode.FixedCount;
@@ -1902,12 +1899,8 @@ namespace HullWhiteModel
 
             int seriescount = 0;
 
-            double[,] ytt;
-
-            foreach (var item in simulation.GraphData)
+            foreach (double[,] ytt in simulation.GraphData)
             {
-                ytt = item;
-                
                 Series ys = new Series(++seriescount + "");
                 ys.ChartType = SeriesChartType.Line;
                 ys.BorderWidth = 2;

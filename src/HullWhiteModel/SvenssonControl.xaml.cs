@@ -99,7 +99,7 @@ namespace HullWhiteModel
         /// </summary>
         private void CheckValidity()
         {
-            bool wasVaalid = isValid;
+            bool wasValid = isValid;
 
             if (b0 && b1 && b2 && b3 && gamma && gamma2)
                 isValid = true;
@@ -107,7 +107,7 @@ namespace HullWhiteModel
                 isValid = false;
 
             if (ValidityChanged != null)
-                if (wasVaalid != isValid)
+                if (wasValid != isValid)
                     ValidityChanged(isValid);
         }
 
