@@ -181,13 +181,13 @@ namespace HullWhiteModel
         }
 
         /// <summary>
-        /// Metoda otestuje zda je dostupný aktivaèní kód k danému programu. Pokud je nalezen, je program odemína (jsou-li pro danou verzi dostupné).
+        /// Metoda otestuje zda je dostupný aktivační kód k danému programu. Pokud je nalezen, je program odemína (jsou-li pro danou verzi dostupné).
         /// </summary>
         private void UnlockFeatures()
         {
             Functions.KeysStorage store = new Functions.KeysStorage(ProgramValues.ProgramName);
 
-            #region Testovaní existence aktivaèního kódu
+            #region Testovaní existence aktivačního kódu
             // Without a stored key, the demo limits set by SetupDemoversion stay in force.
             if(store.Key == string.Empty)
             {
@@ -208,9 +208,9 @@ namespace HullWhiteModel
         }
 
         /// <summary>
-        /// Metoda, která odemíkne od urèitého parametru nízkého než zadaného èísla verze. Tuto metodu je tøeba upravit pro další verze projektu.
+        /// Metoda, která odemíkne od určitého parametru nízkého než zadaného čísla verze. Tuto metodu je třeba upravit pro další verze projektu.
         /// </summary>
-        /// <param name="version">Aktivaèní kód hlavního èísla verze.</param>
+        /// <param name="version">Aktivační kód hlavního čísla verze.</param>
         private void UnlockVersion(int version)
         {
             // Version 1 raises the limits to 50000 simulations and a horizon of 75.
@@ -224,7 +224,7 @@ namespace HullWhiteModel
         }
 
         /// <summary>
-        /// Lokalizace textù programu
+        /// Lokalizace textů programu
         /// </summary>
         private void Localizate()
         {
@@ -322,9 +322,9 @@ namespace HullWhiteModel
         
         #region Konfigurace
         /// <summary>
-        /// Naètení konfigurace pro aplikaci. Tato metoda zajišuje naètení hodnot do GUI v prvotèní stavu. Na základì naètených konfigurací.
+        /// Načtení konfigurace pro aplikaci. Tato metoda zajišuje načtení hodnot do GUI v prvotční stavu. Na základě načtených konfigurací.
         /// 
-        /// Pøi prvotním naèítání, nebo v pøípadì, že není k dispozici soubor Configuration.xml zajistí metoda prvotní inicializaci.
+        /// Při prvotním načítání, nebo v případě, že není k dispozici soubor Configuration.xml zajistí metoda prvotní inicializaci.
         /// </summary>
         private void LoadConfigurations()
         {
@@ -369,9 +369,9 @@ namespace HullWhiteModel
         }
         
         /// <summary>
-        /// Eventhandler hlídající platnost zadaných parametrù pro konfiguraci yieldcurve. Tato metoda upravuje povolení spuštní simulace.
+        /// Eventhandler hlídající platnost zadaných parametrů pro konfiguraci yieldcurve. Tato metoda upravuje povolení spuštní simulace.
         /// </summary>
-        /// <param name="obj">true ... všechny parametry jsou validní, false ... nìkterý parametr není validní</param>
+        /// <param name="obj">true ... všechny parametry jsou validní, false ... některý parametr není validní</param>
         private void nsc_ValidityChanged(bool obj)
         {
             // Only the control now on screen may change the yield-curve validity flag. A hidden
@@ -384,9 +384,9 @@ namespace HullWhiteModel
         }
 
         /// <summary>
-        /// Eventhandler hlídající platnost zadaných parametrù pro konfiguraci yieldcurve. Tato metoda upravuje povolení spuštní simulace.
+        /// Eventhandler hlídající platnost zadaných parametrů pro konfiguraci yieldcurve. Tato metoda upravuje povolení spuštní simulace.
         /// </summary>
-        /// <param name="obj">true ... všechny parametry jsou validní, false ... nìkterý parametr není validní</param>
+        /// <param name="obj">true ... všechny parametry jsou validní, false ... některý parametr není validní</param>
         private void svc_ValidityChanged(bool obj)
         {
             if (currentConfigControl == svc)
@@ -399,11 +399,11 @@ namespace HullWhiteModel
 
 
         /// <summary>
-        /// Metoda vyprázdní pole pro konfigurace. Tato metoda je volána v pøípadì, že je nutné inicializovat aplikaci pøi prvním spuštní, nebo v pøípadì, že v konfiguraci není žádný záznam (je tøeba vložit novou konfiguraci.
+        /// Metoda vyprázdní pole pro konfigurace. Tato metoda je volána v případě, že je nutné inicializovat aplikaci při prvním spuštní, nebo v případě, že v konfiguraci není žádný záznam (je třeba vložit novou konfiguraci.
         /// 
-        /// Konfigurace je na základì parametru pøedána pøííslušnému controlu. SvenssonControl, nebo NelsonSiegelControl
+        /// Konfigurace je na základě parametru předána přííslušnému controlu. SvenssonControl, nebo NelsonSiegelControl
         /// </summary>
-        /// <param name="type">Typ konfigurace, jíž se zmìnou pøesun k jiné konfiguraci zprvu promaže. (Jde o pøihlédnutí k nahrání naposled uživatelem používaného ovládacího prvku.)</param>
+        /// <param name="type">Typ konfigurace, jíž se změnou přesun k jiné konfiguraci zprvu promaže. (Jde o přihlédnutí k nahrání naposled uživatelem používaného ovládacího prvku.)</param>
         private void EmptyConfiguration(ConfigurationType type)
         {
             if (type == ConfigurationType.NelsonSiegel)
@@ -458,9 +458,9 @@ namespace HullWhiteModel
         }
 
         /// <summary>
-        /// Metoda zobrazí konfiguraci konfigurace aktuálnì zvoleného uživatelem. Metoda d podle typu konfigurace pøedá data pøíslušným ovládacím prvkem. (Svensson, NelsonSiegel)
+        /// Metoda zobrazí konfiguraci konfigurace aktuálně zvoleného uživatelem. Metoda d podle typu konfigurace předá data příslušným ovládacím prvkem. (Svensson, NelsonSiegel)
         /// </summary>
-        /// <param name="config">Konfigurane obsahující typ a konfiguraèní data.</param>
+        /// <param name="config">Konfigurane obsahující typ a konfigurační data.</param>
         private void ShowConfigValues(ConfigurationItem config)
         {
             // While the values are shown, the change handlers do not write them back.
@@ -487,7 +487,7 @@ namespace HullWhiteModel
         /// <summary>
         /// Pomocná metoda pro ShowConfigValues(ConfigurationItem config).
         /// </summary>
-        /// <param name="config">Konfigurace pro svensonùv model (SvenssonControl).</param>
+        /// <param name="config">Konfigurace pro svensonův model (SvenssonControl).</param>
         private void ShowSvenssonConfigValues(SvenssonConfiguration config)
         {
             tbConfigType.Text = Localization.BasicYieldCurveParameters + " - " + Localization.Svensson;
@@ -508,7 +508,7 @@ namespace HullWhiteModel
         /// <summary>
         /// Pomocná metoda pro ShowConfigValues(ConfigurationItem config).
         /// </summary>
-        /// <param name="config">Konfigurace pro nelson-siegelùv model (NelsonSiegelControl).</param>
+        /// <param name="config">Konfigurace pro nelson-siegelův model (NelsonSiegelControl).</param>
         private void ShowNelsonSiegelConfigValues(NelsonSiegelConfiguration config)
         {
             tbConfigType.Text = Localization.BasicYieldCurveParameters + " - " + Localization.NelsonSiegel;
@@ -525,7 +525,7 @@ namespace HullWhiteModel
         }
 
         /// <summary>
-        /// Metoda která se stará o zpracování konfiguraèní kolekce pro hull-white model.
+        /// Metoda která se stará o zpracování konfigurační kolekce pro hull-white model.
         /// </summary>
         /// <param name="config">Konfigurace. Metoda zpracuje pouze prvky specifické pro HullWhite model.</param>
         private void ShowHullWhiteConfigValues(NelsonSiegelConfiguration config)
@@ -561,10 +561,10 @@ namespace HullWhiteModel
         }
 
         /// <summary>
-        /// Handler zpracovávající pøechod na pøedchozí konfiguraèní soubor.
+        /// Handler zpracovávající přechod na předchozí konfigurační soubor.
         /// </summary>
         /// <param name="sender">Odesílatel události</param>
-        /// <param name="e">Argumenty pro routed event. Neøešení neoèekávané.</param>
+        /// <param name="e">Argumenty pro routed event. Neřešení neočekávané.</param>
         private void btnPreviousConfig_Click(object sender, RoutedEventArgs e)
         {
             // A configuration still being entered is added before moving on, but only if its
@@ -605,10 +605,10 @@ namespace HullWhiteModel
 
 
         /// <summary>
-        /// Eventhandler zpracovávající zmìnu v zadání typu konfigurace k zadání (pøi tvorbì nové konfigurace).
+        /// Eventhandler zpracovávající změnu v zadání typu konfigurace k zadání (při tvorbě nové konfigurace).
         /// </summary>
         /// <param name="sender">Odesílatel události</param>
-        /// <param name="e">Argumenty pro routed event. Neøešení non-expected.</param>
+        /// <param name="e">Argumenty pro routed event. Neřešení non-expected.</param>
         private void cbConfigType_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             if (cbConfigType.SelectedItem == cbiNelsonSiegel)
@@ -622,7 +622,7 @@ namespace HullWhiteModel
         }
         
         /// <summary>
-        /// Metoda zajišující pøidání konfigurace do dané konfiguraèní kolekce. Tato metoda mimo jiné testuje validitu dat jednotlivých ovládacích prvkù.
+        /// Metoda zajišující přidání konfigurace do dané konfigurační kolekce. Tato metoda mimo jiné testuje validitu dat jednotlivých ovládacích prvků.
         /// </summary>
         private void AddConfiguration()
         {
@@ -738,10 +738,10 @@ namespace HullWhiteModel
         }
 
         /// <summary>
-        /// Handler metody zajíštující pøechod na další konfiguraci.
+        /// Handler metody zajíštující přechod na další konfiguraci.
         /// </summary>
         /// <param name="sender">Odesílatel události</param>
-        /// <param name="e">Argumenty pro routed event. Neøešení neoèekávané.</param>
+        /// <param name="e">Argumenty pro routed event. Neřešení neočekávané.</param>
         private void btnNextConfig_Click(object sender, RoutedEventArgs e)
         {
             if (newConfiguration)
@@ -783,9 +783,9 @@ namespace HullWhiteModel
         /// <summary>
         /// Metoda pro povolování/zakazování spuštní simulace. Je pro dané TextBoxy.
         /// </summary>
-        /// <param name="flagProperty">Flag urèující zdali je možné simulaci spustit.</param>
-        /// <param name="box">TextBox k ovìøení jeho obsahu.</param>
-        /// <param name="value">Aktuální hodnota, která se pøedává ke zpracování ve simulaci.</param>
+        /// <param name="flagProperty">Flag určující zdali je možné simulaci spustit.</param>
+        /// <param name="box">TextBox k ověření jeho obsahu.</param>
+        /// <param name="value">Aktuální hodnota, která se předává ke zpracování ve simulaci.</param>
         /// <returns>True ... konfigurace je validní, false ... konfigurace není validní. Nelze spustit simulaci.</returns>
         private bool CheckValue(ref bool flagProperty, TextBox box, ref double value)
         {
@@ -816,7 +816,7 @@ namespace HullWhiteModel
 
 
         /// <summary>
-        /// Eventhandler sledující zmìnu hodnoty tbA,a nastavující novou hodnotu do konfigurace.
+        /// Eventhandler sledující změnu hodnoty tbA,a nastavující novou hodnotu do konfigurace.
         /// </summary>
         /// <param name="sender">Odesílatel události</param>
         /// <param name="e">Parametry Textchanged eventhandleru</param>
@@ -838,7 +838,7 @@ namespace HullWhiteModel
         }
 
         /// <summary>
-        /// Eventhandler sledující zmìnu hodnoty tbSigma, a nastavující novou hodnotu do konfigurace.
+        /// Eventhandler sledující změnu hodnoty tbSigma, a nastavující novou hodnotu do konfigurace.
         /// </summary>
         /// <param name="sender">Odesílatel události</param>
         /// <param name="e">Parametry Textchanged eventhandleru</param>
@@ -856,7 +856,7 @@ namespace HullWhiteModel
         }
 
         /// <summary>
-        /// Eventhandler sledující zmìnu hodnoty nudT, a nastavující novou hodnotu do konfigurace.
+        /// Eventhandler sledující změnu hodnoty nudT, a nastavující novou hodnotu do konfigurace.
         /// </summary>
         /// <param name="sender">Odesílatel události</param>
         /// <param name="e">Parametry ValueChanged eventhandleru</param>
@@ -877,7 +877,7 @@ namespace HullWhiteModel
         }
 
         /// <summary>
-        /// Eventhandler sledující zmìnu hodnoty cbPerYear, a nastavující novou hodnotu do konfigurace.
+        /// Eventhandler sledující změnu hodnoty cbPerYear, a nastavující novou hodnotu do konfigurace.
         /// </summary>
         /// <param name="sender">Odesílatel události</param>
         /// <param name="e">Parametry SelectionChangedhandleru</param>
@@ -956,7 +956,7 @@ namespace HullWhiteModel
 
         #region Uložení konfigurace
         /// <summary>
-        /// Metoda pro zpracování eventhandleru tlaèítka uložení konfigurace.
+        /// Metoda pro zpracování eventhandleru tlačítka uložení konfigurace.
         /// </summary>
         /// <param name="sender">Odesílatel události</param>
         /// <param name="e">Parametry routed eventhandleru</param>
@@ -976,7 +976,7 @@ namespace HullWhiteModel
 
         #region Mazání konfigurace
         /// <summary>
-        /// Metoda ovìøující a øídící smazání konfigurace.
+        /// Metoda ověřující a řídící smazání konfigurace.
         /// </summary>
         /// <param name="sender">Odesílatel události</param>
         /// <param name="e">Parametry routed eventhandleru</param>
@@ -1004,7 +1004,7 @@ namespace HullWhiteModel
         } 
         #endregion
 
-        #region Obsluha simulaèního nástroje
+        #region Obsluha simulačního nástroje
         #region Property
 
         /// <summary>
@@ -1040,10 +1040,10 @@ namespace HullWhiteModel
 
 
         /// <summary>
-        /// Metoda pro obsluhu zmìny increment numeric up down u poètu simulací.
+        /// Metoda pro obsluhu změny increment numeric up down u počtu simulací.
         /// </summary>
         /// <param name="sender">Odesílatel události</param>
-        /// <param name="e">Parametry pro routed event handler. Nepoèítá se s jejich vyhodnocováním.</param>
+        /// <param name="e">Parametry pro routed event handler. Nepočítá se s jejich vyhodnocováním.</param>
         private void nudSimCount_ValueChanged(object sender, EventArgs e)
         {
             // The step grows by powers of ten as the count grows. At each exact boundary (10, 100,
@@ -1122,10 +1122,10 @@ namespace HullWhiteModel
         }
 
         /// <summary>
-        /// Eventhandler pro zpracování výbìru generátoru náhodných èísel. Jeví-li být vybrán zadání seedu není podporováno.
+        /// Eventhandler pro zpracování výběru generátoru náhodných čísel. Jeví-li být vybrán zadání seedu není podporováno.
         /// </summary>
         /// <param name="sender">Odesílatel události</param>
-        /// <param name="e">Parametry Routed eventhandleru. Nepoèítá se s jejich vyhodnocováním.</param>
+        /// <param name="e">Parametry Routed eventhandleru. Nepočítá se s jejich vyhodnocováním.</param>
         private void rbFromFile_Checked(object sender, RoutedEventArgs e)
         {
             if (rbFromFile.IsChecked == true)
@@ -1150,10 +1150,10 @@ namespace HullWhiteModel
         }
 
         /// <summary>
-        /// Metoda pro zpracování tlaèítka výbìru souboru s náhodnými èísly. Vyvolá dialogové okno, poté co správnì ošetøí všechny navazující eventu.
+        /// Metoda pro zpracování tlačítka výběru souboru s náhodnými čísly. Vyvolá dialogové okno, poté co správně ošetří všechny navazující eventu.
         /// </summary>
         /// <param name="sender">Odesílatel události</param>
-        /// <param name="e">Parametry routed event handleru. Nepoèítá se s jejich zpracováním.</param>
+        /// <param name="e">Parametry routed event handleru. Nepočítá se s jejich zpracováním.</param>
         private void btnBrowseNumbersFile_Click(object sender, RoutedEventArgs e)
         {
             Microsoft.Win32.OpenFileDialog fileDialog = new Microsoft.Win32.OpenFileDialog();
@@ -1417,7 +1417,7 @@ namespace HullWhiteModel
         }
 
         /// <summary>
-        /// Metoda, která se spustí, zachytí-li, že se nìkde stala chyba v alikaèních algoritmech.
+        /// Metoda, která se spustí, zachytí-li, že se někde stala chyba v alikačních algoritmech.
         /// </summary>
         /// <param name="obj">Popis chyby.</param>
         private void simulation_SimulationFailed(string obj)
@@ -1435,7 +1435,7 @@ namespace HullWhiteModel
         }
 
         /// <summary>
-        /// Metoda pro ukonèení procedury. Vyvolá metody pro ukonèení jednotlivých simulací.
+        /// Metoda pro ukončení procedury. Vyvolá metody pro ukončení jednotlivých simulací.
         /// 
         /// Tato metoda slouží jen ke zjednodušení vložení delegáta do dispatcheru.
         /// </summary>
@@ -1456,7 +1456,7 @@ namespace HullWhiteModel
         }
 
         /// <summary>
-        /// Metoda, která je volána po ukonèení provádìní ftcountu, kdy se pokouštní o zobrazení grafu, a pøedání dùležitých parametrì do samotných simulaèních krokù Y(t,T-t)
+        /// Metoda, která je volána po ukončení provádění ftcountu, kdy se pokouštní o zobrazení grafu, a předání důležitých parametrě do samotných simulačních kroků Y(t,T-t)
         /// </summary>
         private void EndFTCount()
         {
@@ -1493,7 +1493,7 @@ namespace HullWhiteModel
 
 
         /// <summary>
-        /// Metoda, která se zajišuje vyvolání požadavkù na spuštní jednotlivých simulaèních krokù.
+        /// Metoda, která se zajišuje vyvolání požadavků na spuštní jednotlivých simulačních kroků.
         /// </summary>
         private void BeginYTTSimulation()
         {
@@ -1509,7 +1509,7 @@ namespace HullWhiteModel
         }
 
         /// <summary>
-        /// Metoda volaná po dokonèení jednoho simulaèního kroku. Využívá k refreshi grafického uživatelského rozhraní. (Konkrétnì texboxu s procenty.)
+        /// Metoda volaná po dokončení jednoho simulačního kroku. Využívá k refreshi grafického uživatelského rozhraní. (Konkrétně texboxu s procenty.)
         /// </summary>
         private void RefreshStatus()
         {
@@ -1520,7 +1520,7 @@ namespace HullWhiteModel
         }
 
         /// <summary>
-        /// Aktualizace texboxu s procentuální informací o prùbìhu simulace.
+        /// Aktualizace texboxu s procentuální informací o průběhu simulace.
         /// </summary>
         private void UpdateSimProgress()
         {
@@ -1531,9 +1531,9 @@ namespace HullWhiteModel
         }
  
         /// <summary>
-        /// Metoda sloužící k ukonèení simulace. Voláno z posledního threadu, pøedá tedy pokyn k ukonèení do GUI a spustí metodu na vykreslení grafu Y(t,T-t). 
+        /// Metoda sloužící k ukončení simulace. Voláno z posledního threadu, předá tedy pokyn k ukončení do GUI a spustí metodu na vykreslení grafu Y(t,T-t). 
         /// 
-        /// Je-li požadováno otevøení zdroje, provede.
+        /// Je-li požadováno otevření zdroje, provede.
         /// </summary>
         private void EndSimulationCount()
         {
@@ -1554,7 +1554,7 @@ namespace HullWhiteModel
         }
 
         /// <summary>
-        /// Metoda pro otevøení pøíslušných výstupních csv souborù z programu.
+        /// Metoda pro otevření příslušných výstupních csv souborů z programu.
         /// </summary>
         private void OpenFiles()
         {
@@ -1580,20 +1580,20 @@ namespace HullWhiteModel
         #endregion
         
         /// <summary>
-        /// Aktualizace popisku parametru v GUI - informace o prùbìhu simulaèního výpoètu.
+        /// Aktualizace popisku parametru v GUI - informace o průběhu simulačního výpočtu.
         /// </summary>
         /// <param name="text">Text pro GUI.</param>
         private void UpdateStatusText(string text)
         {
             tbSimStatus.Text = text;
         }
-        #region Metody pro uložení nastavení formátù a dat
+        #region Metody pro uložení nastavení formátů a dat
 
         /// <summary>
         /// Handler metody pro uložení nastavení konfigurace.
         /// </summary>
         /// <param name="sender">Odesílatel události</param>
-        /// <param name="e">Parametry routed eventhandleru. Nejsou dùležité.</param>
+        /// <param name="e">Parametry routed eventhandleru. Nejsou důležité.</param>
         private void miSaveConfiguration_Click(object sender, RoutedEventArgs e)
         {
             if (newConfiguration)
@@ -1641,7 +1641,7 @@ namespace HullWhiteModel
         }
 
         /// <summary>
-        /// Metoda pro vyvolání odemknutí funkcionalit verzí pøi aktivaci daným aktivaèním kódem.
+        /// Metoda pro vyvolání odemknutí funkcionalit verzí při aktivaci daným aktivačním kódem.
         /// </summary>
         private void actWin_ActivationPerformed()
         {
@@ -1667,10 +1667,10 @@ namespace HullWhiteModel
         #endregion
 
         /// <summary>
-        /// Handler tlaèítka pro procházení adresáøe.
+        /// Handler tlačítka pro procházení adresáře.
         /// </summary>
         /// <param name="sender">Odesílatel události</param>
-        /// <param name="e">Parametry routed eventhandleru. Nejsou dùležité.</param>
+        /// <param name="e">Parametry routed eventhandleru. Nejsou důležité.</param>
         private void btnBrowseOutputFolder_Click(object sender, RoutedEventArgs e)
         {
             System.Windows.Forms.FolderBrowserDialog dialog = new System.Windows.Forms.FolderBrowserDialog();
@@ -1706,7 +1706,7 @@ namespace HullWhiteModel
         }
 
         /// <summary>
-        /// Metoda sloužící k povolení spuštìní simulace - kontroluje platnost zadaného rozsahu a zaškrtnutí výstupu Y(t,T).
+        /// Metoda sloužící k povolení spuštění simulace - kontroluje platnost zadaného rozsahu a zaškrtnutí výstupu Y(t,T).
         /// </summary>
         private void CheckOutputValues()
         {
@@ -1724,7 +1724,7 @@ namespace HullWhiteModel
         }
 
         /// <summary>
-        /// Eventhandler metody pro zpracování povolení/zakázání spuštìní procesu dle výstupu.
+        /// Eventhandler metody pro zpracování povolení/zakázání spuštění procesu dle výstupu.
         /// </summary>
         /// <param name="sender">Odesílatel události</param>
         /// <param name="e">Parametry pro routed eventhandler.</param>
@@ -1734,7 +1734,7 @@ namespace HullWhiteModel
         }
 
         /// <summary>
-        /// Eventhandler sloužící k povolení spuštìní simulace bez náhledu, kontroluje-li se zatím jen pole pro pøedponu souborù s výstupy.
+        /// Eventhandler sloužící k povolení spuštění simulace bez náhledu, kontroluje-li se zatím jen pole pro předponu souborů s výstupy.
         /// </summary>
         /// <param name="sender">Odesílatel události.</param>
         /// <param name="e">Parametry routed eventhandler.</param>
@@ -1851,10 +1851,10 @@ namespace HullWhiteModel
         #endregion
 
         /// <summary>
-        /// Metoda pro zobrazení køivky F(t).
+        /// Metoda pro zobrazení křivky F(t).
         /// </summary>
-        /// <param name="ft">FT výpoètu.</param>
-        /// <param name="frequency">Frekvence simulaèních rocních krokù.</param>
+        /// <param name="ft">FT výpočtu.</param>
+        /// <param name="frequency">Frekvence simulačních rocních kroků.</param>
         private void ShowFT(double[] ft, double frequency)
         {
             UpdateStatusText(Localization.DrawingFTGraph);
@@ -1941,30 +1941,30 @@ namespace HullWhiteModel
         }
 
         /// <summary>
-        /// Eventhandler pro zpracování zmìny kombio boxu urèující jaký graf yieldcurve uživatel vidí.
+        /// Eventhandler pro zpracování změny kombio boxu určující jaký graf yieldcurve uživatel vidí.
         /// </summary>
         /// <param name="sender">Odesílatel události.</param>
-        /// <param name="e">Parametry routed event handleru. Neøešeno.</param>
+        /// <param name="e">Parametry routed event handleru. Neřešeno.</param>
         private void cbTt_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             ShowGraph();
         }
 
         /// <summary>
-        /// Eventhandler pro zpracování otevøení programu.
+        /// Eventhandler pro zpracování otevření programu.
         /// </summary>
         /// <param name="sender">Odesílatel události</param>
-        /// <param name="e">Parametry Loaded eventhandleru. Nejsou dùležité.</param> 
+        /// <param name="e">Parametry Loaded eventhandleru. Nejsou důležité.</param> 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             CheckFirstRun();
         }
 
         /// <summary>
-        /// Eventhandler metoda sloužící k uložení zmìn pøed ukonèením programu. Metoda také zpùsobí uložení cesty k výstupnímu souboru.
+        /// Eventhandler metoda sloužící k uložení změn před ukončením programu. Metoda také způsobí uložení cesty k výstupnímu souboru.
         /// </summary>
         /// <param name="sender">Odesílatel události</param>
-        /// <param name="e">Argumenty pro CancelEventhandler. Nejli validní (tichý) pokus o pøerušení zavøení programu nelze navázat.</param>
+        /// <param name="e">Argumenty pro CancelEventhandler. Nejli validní (tichý) pokus o přerušení zavření programu nelze navázat.</param>
         private void Window_Closing(object sender, CancelEventArgs e)
         {
             // The output folder is stored for the next start before the configurations are
